@@ -1,0 +1,65 @@
+using System;
+using System.Threading;
+using System.Net.Sockets;
+using System.Windows.Forms;
+
+namespace ElvaNor
+{
+	/// <summary>
+	/// POP proxy TCP handler
+	/// </summary>
+    public class POPProxy
+    {
+		private TcpListener localhost;
+		private Corpus corpus;
+		private Form form;
+
+		/// <summary>
+		/// The POP proxy
+		/// </summary>
+		/// <param name="tcplistener">The listener for incoming client connections</param>
+		public POPProxy(TcpListener tcplistener, ref Corpus corpus, Form form)
+		{
+			localhost=tcplistener;
+			this.corpus=corpus;
+			this.form=form;
+		}
+
+		/// <summary>
+		/// Listener for incomming connections
+		/// </summary>
+		public void Listen()
+		{
+            POPProxyProcessor pop3=null;
+            TcpClient client=null;
+            Thread thread=null;
+            
+			try
+			{
+			    localhost.Start();
+			    while(true) 
+			    {
+				    try
+				    {
+					    client=localhost.AcceptTcpClient();
+					    pop3 = new POPProxyProcessor(client, ref corpus, form);
+					    thread = new Thread(new ThreadStart(pop3.Session));
+					    thread.Name = "SPAM-Trap POP3 Session handler";
+					    thread.IsBackground = true;
+					    thread.Start();
+				    }
+				    catch(Exception e)
+				    {
+					    Console.WriteLine("An TCP Exception has occurred!" + e.ToString());
+					    thread.Abort();
+					    localhost.Stop();
+				    }
+			    }
+            }
+			catch(Exception)
+			{
+				MessageBox.Show("Some other program are listening on port 110, shut it down and restart SPAM-Trap", "SPAM-Trap", MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
+		}
+    }
+}
