@@ -58,6 +58,8 @@ namespace ElvaNor
             }
 			catch(Exception)
 			{
+				// Mono aborts this background thread when the program ends; that is no port conflict.
+				if((Thread.CurrentThread.ThreadState & ThreadState.AbortRequested) == 0)
 				MessageBox.Show("Some other program are listening on port 110, shut it down and restart SPAM-Trap", "SPAM-Trap", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
