@@ -94,8 +94,8 @@ namespace ElvaNor
 
 				if(Regex.Match(serverResponse, "^Error").Success)
 				{
-					responseMessage = new byte[Encoding.ASCII.GetBytes("-ERR server does not exist".ToCharArray()).Length];
-					responseMessage = Encoding.ASCII.GetBytes("-ERR server does not exist".ToCharArray());
+					responseMessage = new byte[Encoding.ASCII.GetBytes("-ERR server does not exist\r\n".ToCharArray()).Length];
+					responseMessage = Encoding.ASCII.GetBytes("-ERR server does not exist\r\n".ToCharArray());
 					netStream.Write(responseMessage,0,responseMessage.Length);
 					netStream.Close();
 					reader.Close();
@@ -107,8 +107,8 @@ namespace ElvaNor
 					serverResponse = outPOP.sendUser(user);
 					if(serverResponse.IndexOf("-ERR") >0)
 					{
-						responseMessage = new byte[Encoding.ASCII.GetBytes("-ERR wrong username".ToCharArray()).Length];
-						responseMessage = Encoding.ASCII.GetBytes("-ERR wrong username".ToCharArray());
+						responseMessage = new byte[Encoding.ASCII.GetBytes("-ERR wrong username\r\n".ToCharArray()).Length];
+						responseMessage = Encoding.ASCII.GetBytes("-ERR wrong username\r\n".ToCharArray());
 						netStream.Write(responseMessage,0,responseMessage.Length);
 						netStream.Close();
 						reader.Close();
@@ -125,8 +125,8 @@ namespace ElvaNor
 					
 					if(Regex.Match(serverResponse, "^-ERR").Success)
 					{
-						responseMessage = new byte[Encoding.ASCII.GetBytes("-ERR wrong password".ToCharArray()).Length];
-						responseMessage = Encoding.ASCII.GetBytes("-ERR wrong password".ToCharArray());
+						responseMessage = new byte[Encoding.ASCII.GetBytes("-ERR wrong password\r\n".ToCharArray()).Length];
+						responseMessage = Encoding.ASCII.GetBytes("-ERR wrong password\r\n".ToCharArray());
 						netStream.Write(responseMessage,0,responseMessage.Length);
 						netStream.Close();
 						reader.Close();
@@ -304,9 +304,9 @@ namespace ElvaNor
 			{
 				if(responseMessage!=null)
 				{
-					responseMessage = new byte[Encoding.ASCII.GetBytes("-ERR".ToCharArray()).Length];
+					responseMessage = new byte[Encoding.ASCII.GetBytes("-ERR\r\n".ToCharArray()).Length];
 				}
-				responseMessage = Encoding.ASCII.GetBytes("-ERR".ToCharArray());
+				responseMessage = Encoding.ASCII.GetBytes("-ERR\r\n".ToCharArray());
 				if(netStream!=null)
 				{
 					netStream.Write(responseMessage,0,responseMessage.Length);

@@ -71,10 +71,15 @@ namespace ElvaNor.Tests
 			return reader.ReadLine();
 		}
 
-		private string send(string command, bool multiLine = false)
+		private void write(string command)
 		{
 			byte[] bytes = Encoding.ASCII.GetBytes(command + "\r\n");
 			stream.Write(bytes, 0, bytes.Length);
+		}
+
+		private string send(string command, bool multiLine = false)
+		{
+			write(command);
 			string answer = reader.ReadLine() + "\r\n";
 			while (multiLine && !answer.EndsWith("\r\n.\r\n"))
 				answer += reader.ReadLine() + "\r\n";
@@ -105,10 +110,12 @@ namespace ElvaNor.Tests
 			serveUpstream(Normal);
 			connect();
 			send("USER 127.0.0.2:alice");
-			Assert.Equal("-ERR wrong password\r\n", send("PASS wrong"));
+			write("PASS wrong");
+			Assert.Equal("-ERR wrong password\r\n", reader.ReadToEnd());
 
 			connect();
-			Assert.Equal("-ERR server does not exist\r\n", send("USER 127.0.0.3:alice"));
+			write("USER 127.0.0.3:alice");
+			Assert.Equal("-ERR server does not exist\r\n", reader.ReadToEnd());
 		}
 	}
 }
