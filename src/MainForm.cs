@@ -29,7 +29,7 @@ namespace ElvaNor
 		private System.Windows.Forms.Button button3;
 		private Corpus corpus;
 		private topten words;
-		private string[] history = new string[0];
+		private string[] history;
 		/// <summary>
 		/// Required designer variable.
 		/// </summary>
