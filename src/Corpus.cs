@@ -44,7 +44,7 @@ namespace ElvaNor
 			filtertotal = normal.getNrOfUniqueWords() + spam.getNrOfUniqueWords();
 
 			// readStat must run before any re-classification, since updateNormal and updateSpam
-			// cast stat["respam"] and stat["renormal"] to int and fail when a key is missing.
+			// raise stat["respam"] and stat["renormal"]; a missing key counts from 0.
 			readStat();
 			weightCorpus();
 		}
@@ -252,9 +252,9 @@ namespace ElvaNor
 
 		private string decodeQuotedPrintable(string msg)
 		{
-			// The loop runs only while a marker is found past index 1, so a marker at the very
-			// start of the message is not stripped.
-			while (msg.IndexOf("=?iso-8859-1?Q?") > 1 || msg.IndexOf("=?ISO-8859-1?Q?") > 1)
+			// The loop runs while a marker is found anywhere in the message, the very start
+			// included.
+			while (msg.IndexOf("=?iso-8859-1?Q?") > -1 || msg.IndexOf("=?ISO-8859-1?Q?") > -1)
 			{
 				try
 				{
@@ -282,7 +282,7 @@ namespace ElvaNor
 
 					msg = msg.Replace("=D6","Ö");
 					msg = msg.Replace("=C4","Ä");
-					msg = msg.Replace("=C5","å");
+					msg = msg.Replace("=C5","Å");
 				} catch(Exception) {}
 			}
 
@@ -304,7 +304,7 @@ namespace ElvaNor
 
 			Hashtable stat = getStat();
 			// Marking a message as normal raises the "respam" counter.
-			stat["respam"] = (int)stat["respam"]+1;
+			stat["respam"] = Convert.ToInt32(stat["respam"])+1;
 			writeStat(stat);
 
 			Hashtable normalHashtable = normal.getHashtable();
@@ -356,7 +356,7 @@ namespace ElvaNor
 
 				Hashtable stat = getStat();
 				// Marking a message as spam raises the "renormal" counter.
-				stat["renormal"] = (int)stat["renormal"]+1;
+				stat["renormal"] = Convert.ToInt32(stat["renormal"])+1;
 				writeStat(stat);
 
 				Hashtable spamHashtable = spam.getHashtable();
@@ -455,6 +455,8 @@ namespace ElvaNor
 						wordscount.Add(word, 1.0);
 
 					}
+					else
+						wordscount[word] = (double)wordscount[word] + 1;
 				} 
 				catch (Exception e) { Console.WriteLine(e.Message); }
 
@@ -476,9 +478,9 @@ namespace ElvaNor
 			stat["normal"] = Math.Log10((double)normal.getNrOfUniqueWords()/filtertotal);
 			stat["spam"] = Math.Log10((double)spam.getNrOfUniqueWords()/filtertotal);
 
-			foreach(Match m in rx.Matches(body))
+			foreach(string key in wordscount.Keys)
 			{        
-									word = m.Value.ToLower();
+									word = key;
 									allprobabilities[word] = (double)0;
 									invprobabilities[word] = (double)0;
 
@@ -496,9 +498,7 @@ namespace ElvaNor
 										prob = hamprob;
 
 									// Per-word log probabilities are summed once for each
-									// occurrence, weighted by the count, so a repeated word weighs
-									// in heavily. The count comes from the first loop, which used
-									// the same regex, so each matched word has an entry.
+									// word, weighted by its count from the first loop.
 									stat["normal"] = (double)stat["normal"] + (hamprob * (double)wordscount[word]);
 									// Math.Exp is the natural exponential, while these values are
 									// log10, so the sums are not the original probabilities.

@@ -81,15 +81,13 @@ namespace ElvaNor
 
 			if (words.ContainsKey(word))
 			{
-				// Divides by unique words, not by total occurrences, so a value can exceed 1 and
-				// give a positive log.
-				double something = Math.Log10( (double)words[word] / this.nrunique );
+				// The word's share of all occurrences, so the log is at most 0.
+				double something = Math.Log10( (double)words[word] / this.nr );
 				return something;
 			}
 			else
 			{
-				// 0 means unseen, and callers replace it with their floor. A word whose count
-				// equals nrunique also gives log10(1) = 0 and is treated as unseen.
+				// 0 means unseen, and callers replace it with their floor.
 				return 0;
 			}
 		}

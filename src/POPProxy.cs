@@ -41,6 +41,7 @@ namespace ElvaNor
 			    {
 				    try
 				    {
+					    client=null;
 					    client=localhost.AcceptTcpClient();
 					    pop3 = new POPProxyProcessor(client, ref corpus, form);
 					    thread = new Thread(new ThreadStart(pop3.Session));
@@ -51,8 +52,9 @@ namespace ElvaNor
 				    catch(Exception e)
 				    {
 					    Console.WriteLine("An TCP Exception has occurred!" + e.ToString());
-					    thread.Abort();
-					    localhost.Stop();
+					    // Only the connection that failed to get a session is closed; the listener goes on.
+					    if(client!=null)
+						    client.Close();
 				    }
 			    }
             }

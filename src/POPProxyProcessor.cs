@@ -105,7 +105,7 @@ namespace ElvaNor
 				{
 
 					serverResponse = outPOP.sendUser(user);
-					if(serverResponse.IndexOf("-ERR") >0)
+					if(serverResponse.IndexOf("-ERR") ==0)
 					{
 						responseMessage = new byte[Encoding.ASCII.GetBytes("-ERR wrong username\r\n".ToCharArray()).Length];
 						responseMessage = Encoding.ASCII.GetBytes("-ERR wrong username\r\n".ToCharArray());
@@ -113,6 +113,7 @@ namespace ElvaNor
 						netStream.Close();
 						reader.Close();
 						client.Close();
+						outPOP.Quit();
 					}
 					else
 					{
@@ -131,6 +132,7 @@ namespace ElvaNor
 						netStream.Close();
 						reader.Close();
 						client.Close();
+						outPOP.Quit();
 					}
 					else
 					{
@@ -142,6 +144,8 @@ namespace ElvaNor
 						while(breakLoop==false)
 						{
 							line=reader.ReadLine();
+							if(line==null)
+								line="QUIT"; // the client left without QUIT: the session ends as on QUIT
 							string[] wordToRemember = new string[3];
 							wordToRemember = line.Split(" ".ToCharArray(),3);
 							switch(wordToRemember[0].ToUpper())
@@ -200,31 +204,25 @@ namespace ElvaNor
 										if(k>1)
 										{
 											serverResponse = serverResponse.Insert(k+8," **[SPAM]** ");
-											Hashtable stat=corpus.getStat();
-											stat["spam"] = (int) stat["spam"] + 1;
-											corpus.writeStat(stat);
 										}
 										k = serverResponse.IndexOf("subject:");
 										if(k>1)
 										{
 											serverResponse = serverResponse.Insert(k+8," **[SPAM]** ");
-											Hashtable stat=corpus.getStat();
-											stat["spam"] = (int) stat["spam"] + 1;
-											corpus.writeStat(stat);
 										}						
 										k = serverResponse.IndexOf("SUBJECT:");
 										if(k>1)
 										{
 											serverResponse = serverResponse.Insert(k+8," **[SPAM]** ");
-											Hashtable stat=corpus.getStat();
-											stat["spam"] = (int) stat["spam"] + 1;
-											corpus.writeStat(stat);
 										}
+										Hashtable stat=corpus.getStat();
+										stat["spam"] = Convert.ToInt32(stat["spam"]) + 1;
+										corpus.writeStat(stat);
 									}
 									else
 									{
 										Hashtable stat=corpus.getStat();
-										stat["normal"] = (int) stat["normal"] + 1;
+										stat["normal"] = Convert.ToInt32(stat["normal"]) + 1;
 										corpus.writeStat(stat);
 									}
 									
@@ -232,7 +230,7 @@ namespace ElvaNor
 									responseMessage = Encoding.ASCII.GetBytes(serverResponse.ToCharArray());
 									netStream.Write(responseMessage,0,responseMessage.Length);
 
-									serverResponse = serverResponse.Remove(i,j);
+									serverResponse = serverResponse.Remove(serverResponse.Length-j,j);
 									POPMessage tempMessage =  new POPMessage();
 										string fsSuffix = tempMessage.GetSubject(serverResponse) + tempMessage.GetFrom(serverResponse)
 											+ tempMessage.GetMessID(serverResponse) + tempMessage.GetDate(serverResponse);
@@ -288,7 +286,7 @@ namespace ElvaNor
 									netStream.Write(responseMessage,0,responseMessage.Length);
 								break;
 								default:
-									serverResponse = outPOP.sendCommand(wordToRemember[0] + "\r\n");
+									serverResponse = outPOP.sendCommand(line + "\r\n");
 									responseMessage = new byte[Encoding.ASCII.GetBytes(serverResponse.ToCharArray()).Length];
 									responseMessage = Encoding.ASCII.GetBytes(serverResponse.ToCharArray());
 									netStream.Write(responseMessage,0,responseMessage.Length);

@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace ElvaNor.Tests
@@ -101,7 +103,26 @@ namespace ElvaNor.Tests
 			string stat = CorpusFolder.Read("stat", "db");
 			Assert.Contains("spam 1", stat);
 			Assert.Contains("normal 1", stat);
-			Assert.Equal(2, Directory.GetFiles(Path.Combine("corpus", "history"), "*.msg").Length);
+			string[] history = Directory.GetFiles(Path.Combine("corpus", "history"), "*.msg");
+			Assert.Equal(2, history.Length);
+			Assert.Contains(history, f => File.ReadAllText(f).Contains("casino money offer now\r\n"));
+		}
+
+		[Fact(Timeout = 30000)]
+		public async Task AnEmptyStatFileCountsFromZero()
+		{
+			File.WriteAllText(Path.Combine("corpus", "stat", "db"), "");
+			serveUpstream(Normal);
+			// The session runs aside, so that an error box fails the test by its timeout.
+			await Task.Run(() =>
+			{
+				connect();
+				send("USER 127.0.0.2:alice");
+				send("PASS secret");
+				Assert.Equal("+OK message follows\r\n" + Normal + ".\r\n", send("RETR 1", true));
+				send("QUIT");
+			});
+			Assert.Equal(new[] { "normal 1", "renormal 1", "respam 1" }, File.ReadAllLines(Path.Combine("corpus", "stat", "db")).OrderBy(l => l));
 		}
 
 		[Fact]
