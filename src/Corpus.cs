@@ -157,10 +157,10 @@ namespace ElvaNor
 
 			weighted = new Hashtable();
 
-			double lok = 0;
-			double sok = 0;
-			double sp = 0;
-			double g = 0;
+			double normalCount = 0;
+			double spamCount = 0;
+			double spamShare = 0;
+			double normalShare = 0;
 			
 			// Words present in both corpora are weighted together in this loop; words only in the
 			// normal corpus are handled in the else branch, and words only in the spam corpus in
@@ -175,49 +175,49 @@ namespace ElvaNor
 					{
 						// Normal counts are doubled, so a word must appear twice as often in
 						// normal mail to weigh the same as in spam.
-						lok = (double)normalHashtable[enumer1.Key] * 2;
+						normalCount = (double)normalHashtable[enumer1.Key] * 2;
 					}
 					else
 					{
-						lok = 0;
+						normalCount = 0;
 					}
 
 					if (spamHashtable.ContainsKey(enumer1.Key))
 					{
-						sok = (double)spamHashtable[enumer1.Key];
+						spamCount = (double)spamHashtable[enumer1.Key];
 					}
 					else
 					{
-						sok = 0;
+						spamCount = 0;
 					}
 
 					// Words with a combined weighted count under 5 are left out of weighted and
 					// later get the lowestProb floor.
-					if (lok + sok >= 5)
+					if (normalCount + spamCount >= 5)
 					{
 						// The count is divided by the number of unique words, not the total number
 						// of words, and capped at 1. For example, 30 spam occurrences over 1000
 						// unique words gives 0.03.
-						sp = sok / spam.getNrOfUniqueWords();
-						if (sp > 1)
+						spamShare = spamCount / spam.getNrOfUniqueWords();
+						if (spamShare > 1)
 						{
-							sp = 1;
+							spamShare = 1;
 						}
 
-						g = lok / normal.getNrOfUniqueWords();
-						if (g > 1)
+						normalShare = normalCount / normal.getNrOfUniqueWords();
+						if (normalShare > 1)
 						{
-							g = 1;
+							normalShare = 1;
 						}
 						
-						// This is the log10 of the spam share. With sp 0.03 and g 0.01 it gives
-						// log10(0.75), about -0.125.
-						double probg = Math.Log10(sp / (sp + g));
+						// This is the log10 of the spam share. With spamShare 0.03 and normalShare 0.01 it
+						// gives log10(0.75), about -0.125.
+						double weightedWord = Math.Log10(spamShare / (spamShare + normalShare));
 
 						try
 						{
 							if (!weighted.ContainsKey(enumer1.Key))
-								weighted.Add(enumer1.Key, probg);
+								weighted.Add(enumer1.Key, weightedWord);
 						}
 						catch (Exception e)
 						{
@@ -472,7 +472,7 @@ namespace ElvaNor
 			Hashtable probabilities = new Hashtable();
 			Hashtable invprobabilities = new Hashtable();
 			Hashtable allprobabilities = new Hashtable();
-			Hashtable test = new Hashtable();
+			Hashtable spamprobabilities = new Hashtable();
 
 			// The class priors start as the log10 of each corpus's share of all unique words.
 			stat["normal"] = Math.Log10((double)normal.getNrOfUniqueWords()/filtertotal);
@@ -484,7 +484,7 @@ namespace ElvaNor
 									allprobabilities[word] = (double)0;
 									invprobabilities[word] = (double)0;
 
-									test[word] = 0.0;
+									spamprobabilities[word] = 0.0;
 									
 									// prob ends as the larger of the two per-word log
 									// probabilities.
@@ -515,7 +515,7 @@ namespace ElvaNor
 
 									stat["spam"]= (double)stat["spam"] + (spamprob * (double)wordscount[word]);
 									allprobabilities[word] = (double)allprobabilities[word] + Math.Exp(spamprob);
-									test[word] = (double)test[word] + Math.Exp(spamprob);
+									spamprobabilities[word] = (double)spamprobabilities[word] + Math.Exp(spamprob);
 
 
 

@@ -10,7 +10,7 @@ namespace ElvaNor
 	/// </summary>
     public class POPProxy
     {
-		private TcpListener localhost;
+		private TcpListener listener;
 		private Corpus corpus;
 		private Form form;
 
@@ -20,7 +20,7 @@ namespace ElvaNor
 		/// <param name="tcplistener">The listener for incoming client connections</param>
 		public POPProxy(TcpListener tcplistener, ref Corpus corpus, Form form)
 		{
-			localhost=tcplistener;
+			listener=tcplistener;
 			this.corpus=corpus;
 			this.form=form;
 		}
@@ -36,13 +36,13 @@ namespace ElvaNor
             
 			try
 			{
-			    localhost.Start();
+			    listener.Start();
 			    while(true) 
 			    {
 				    try
 				    {
 					    client=null;
-					    client=localhost.AcceptTcpClient();
+					    client=listener.AcceptTcpClient();
 					    pop3 = new POPProxyProcessor(client, ref corpus, form);
 					    thread = new Thread(new ThreadStart(pop3.Session));
 					    thread.Name = "SPAM-Trap POP3 Session handler";

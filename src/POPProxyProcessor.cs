@@ -231,10 +231,10 @@ namespace ElvaNor
 									netStream.Write(responseMessage,0,responseMessage.Length);
 
 									serverResponse = serverResponse.Remove(serverResponse.Length-j,j);
-									POPMessage tempMessage =  new POPMessage();
-										string fsSuffix = tempMessage.GetSubject(serverResponse) + tempMessage.GetFrom(serverResponse)
-											+ tempMessage.GetMessID(serverResponse) + tempMessage.GetDate(serverResponse);
-									FileStream fs = File.Open(@"corpus\history\" + Math.Abs(fsSuffix.GetHashCode()) + ".msg",FileMode.Create, FileAccess.Write); 
+									POPMessage message = new POPMessage();
+										string historyKey = message.GetSubject(serverResponse) + message.GetFrom(serverResponse)
+											+ message.GetMessID(serverResponse) + message.GetDate(serverResponse);
+									FileStream fs = File.Open(@"corpus\history\" + Math.Abs(historyKey.GetHashCode()) + ".msg",FileMode.Create, FileAccess.Write); 
 									serverResponse = serverResponse.Remove(0,serverResponse.IndexOf("\r\n")+2);
 									StreamWriter sw = new StreamWriter(fs);
 									sw.WriteLine(serverResponse);

@@ -165,31 +165,31 @@ namespace ElvaNor
 			label10.Text = "";
 			Filter normal = corpus.getNormal();
 			Filter spam = corpus.getSpam();
-			double normalFather = normal.getProbability(word.ToLower());
-			double spamFather = spam.getProbability(word.ToLower());
+			double normalProbability = normal.getProbability(word.ToLower());
+			double spamProbability = spam.getProbability(word.ToLower());
 
-			if(normalFather!=0 || spamFather!=0)
+			if(normalProbability!=0 || spamProbability!=0)
 			{
-				if(spamFather==0)
+				if(spamProbability==0)
 				{
-					normalFather = Math.Exp(normalFather);
+					normalProbability = Math.Exp(normalProbability);
 				}
-				else if(normalFather == 0)
+				else if(normalProbability == 0)
 				{
-					spamFather = Math.Exp(spamFather);
+					spamProbability = Math.Exp(spamProbability);
 				}
 				else
 				{
-					spamFather = Math.Exp(spamFather);
-					normalFather = Math.Exp(normalFather);
+					spamProbability = Math.Exp(spamProbability);
+					normalProbability = Math.Exp(normalProbability);
 				}
 			}
-			if(Math.Exp(normalFather) > Math.Exp(spamFather))
+			if(Math.Exp(normalProbability) > Math.Exp(spamProbability))
 			{
 				label10.Text = label10.Text + "This word is more likley to be 'Normal'";
 				return;
 			}
-			if(normalFather == 0 && spamFather == 0)
+			if(normalProbability == 0 && spamProbability == 0)
 			{
 				label10.Text = "The word is unknown";
 				return;
