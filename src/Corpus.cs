@@ -88,7 +88,6 @@ namespace ElvaNor
 					catch (System.Exception e) { MessageBox.Show("Something has while reading the file corpus\\stat\\db: " + e.Message, "SPAM-Trap", MessageBoxButtons.OK, MessageBoxIcon.Error);	}
 				}
 				aFile.Close();
-				aFile.Close();
 				return;
 			}
 			catch(System.Exception e) 
@@ -147,10 +146,8 @@ namespace ElvaNor
 
 			// The getHashtable results are the live tables of the filters, not copies, so
 			// updateNormal and updateSpam change them in place.
-			Hashtable normalHashtable = new Hashtable();
-			normalHashtable = normal.getHashtable();
-			Hashtable spamHashtable = new Hashtable();
-			spamHashtable = spam.getHashtable();
+			Hashtable normalHashtable = normal.getHashtable();
+			Hashtable spamHashtable = spam.getHashtable();
 
 			IDictionaryEnumerator enumer1 = normalHashtable.GetEnumerator();
 			IDictionaryEnumerator enumer2 = spamHashtable.GetEnumerator();
@@ -231,7 +228,7 @@ namespace ElvaNor
 					// unique normal words, and only when the count is at least 5.
 					if ((double)normalHashtable[enumer1.Key] >= 5 && !weighted.ContainsKey(enumer1.Key))
 					{
-						double weightedWord = Math.Log10((double)normalHashtable[enumer1.Key] / (double)normal.getNrOfUniqueWords());
+						double weightedWord = Math.Log10((double)normalHashtable[enumer1.Key] / normal.getNrOfUniqueWords());
 						weighted.Add(enumer1.Key, weightedWord);
 					}
 				}
@@ -243,7 +240,7 @@ namespace ElvaNor
 
 				if (!normalHashtable.ContainsKey(enumer2.Key) && (double)spamHashtable[enumer2.Key] >= 5 && !weighted.ContainsKey(enumer2.Key))
 				{
-					double weightedWord = Math.Log10((double)spamHashtable[enumer2.Key] / (double)spam.getNrOfUniqueWords());
+					double weightedWord = Math.Log10((double)spamHashtable[enumer2.Key] / spam.getNrOfUniqueWords());
 					weighted.Add(enumer2.Key, weightedWord);
 				}
 			}
@@ -451,7 +448,7 @@ namespace ElvaNor
 					}
 					else if (!wordsprobability.ContainsKey(word))
 					{
-						wordsprobability.Add(word, Math.Log10(1.0/(10.0*filtertotal)));
+						wordsprobability.Add(word, lowestProb);
 						wordscount.Add(word, 1.0);
 
 					}
@@ -475,8 +472,8 @@ namespace ElvaNor
 			Hashtable spamprobabilities = new Hashtable();
 
 			// The class priors start as the log10 of each corpus's share of all unique words.
-			stat["normal"] = Math.Log10((double)normal.getNrOfUniqueWords()/filtertotal);
-			stat["spam"] = Math.Log10((double)spam.getNrOfUniqueWords()/filtertotal);
+			stat["normal"] = Math.Log10(normal.getNrOfUniqueWords()/filtertotal);
+			stat["spam"] = Math.Log10(spam.getNrOfUniqueWords()/filtertotal);
 
 			foreach(string key in wordscount.Keys)
 			{        
@@ -546,13 +543,13 @@ namespace ElvaNor
 			{
 				// This pairs the values of two different hashtables by position and relies on them
 				// enumerating their keys in the same order.
-				values[c] = (double)probvalues[c] / values[c];
+				values[c] = probvalues[c] / values[c];
 			}
 
 
 			for (c=0; c<probabilitieskeys.Length;c++)
 			{
-				values[c] = (double)System.Math.Abs(values[c] - 0.5);
+				values[c] = System.Math.Abs(values[c] - 0.5);
 			}
 
 			// Sorted by distance from 0.5, largest first, so the most decisive words lead.
@@ -577,14 +574,14 @@ namespace ElvaNor
 
 			double probability = 0;
 
-			stat["normal"] = (double)stat["normal"] - (double)importantweight;
+			stat["normal"] = (double)stat["normal"] - importantweight;
 
 			// Scores are shifted by the winning score; a difference at or below 54*log10(0.5),
 			// about -16.3, is left out of probability.
 			if ((double)stat["normal"] > 54 * Math.Log10( 0.5 ) )
 					probability = probability + Math.Exp((double)stat["normal"]);
 
-			stat["spam"] = (double)stat["spam"] - (double)importantweight;
+			stat["spam"] = (double)stat["spam"] - importantweight;
 
 			if ((double)stat["spam"] > 54 * Math.Log10( 0.5 ) )
 					probability = probability + Math.Exp((double)stat["spam"]);

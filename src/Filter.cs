@@ -82,8 +82,7 @@ namespace ElvaNor
 			if (words.ContainsKey(word))
 			{
 				// The word's share of all occurrences, so the log is at most 0.
-				double something = Math.Log10( (double)words[word] / this.nr );
-				return something;
+				return Math.Log10( (double)words[word] / this.nr );
 			}
 			else
 			{

@@ -73,14 +73,12 @@ namespace ElvaNor
 				reader = new StreamReader(client.GetStream());
 				string serverResponse,line;
 				serverResponse = "+OK SPAM-Trap ready to do nothing\r\n";
-				responseMessage = new byte[Encoding.ASCII.GetBytes(serverResponse.ToCharArray()).Length];
 				responseMessage = Encoding.ASCII.GetBytes(serverResponse.ToCharArray());
 				netStream.Write(responseMessage,0,responseMessage.Length);
 
 				line=reader.ReadLine();
 				if(Regex.Match(line,"^AUTH").Success)
 				{
-					responseMessage = new byte[Encoding.ASCII.GetBytes("AUTH LOGIN PLAIN\r\n".ToCharArray()).Length];
 					responseMessage = Encoding.ASCII.GetBytes("AUTH LOGIN PLAIN\r\n".ToCharArray());
 					netStream.Write(responseMessage,0,responseMessage.Length);
 					line=reader.ReadLine();
@@ -94,7 +92,6 @@ namespace ElvaNor
 
 				if(Regex.Match(serverResponse, "^Error").Success)
 				{
-					responseMessage = new byte[Encoding.ASCII.GetBytes("-ERR server does not exist\r\n".ToCharArray()).Length];
 					responseMessage = Encoding.ASCII.GetBytes("-ERR server does not exist\r\n".ToCharArray());
 					netStream.Write(responseMessage,0,responseMessage.Length);
 					netStream.Close();
@@ -107,7 +104,6 @@ namespace ElvaNor
 					serverResponse = outPOP.sendUser(user);
 					if(serverResponse.IndexOf("-ERR") ==0)
 					{
-						responseMessage = new byte[Encoding.ASCII.GetBytes("-ERR wrong username\r\n".ToCharArray()).Length];
 						responseMessage = Encoding.ASCII.GetBytes("-ERR wrong username\r\n".ToCharArray());
 						netStream.Write(responseMessage,0,responseMessage.Length);
 						netStream.Close();
@@ -117,7 +113,6 @@ namespace ElvaNor
 					}
 					else
 					{
-					responseMessage = new byte[Encoding.ASCII.GetBytes(serverResponse.ToCharArray()).Length];
 					responseMessage = Encoding.ASCII.GetBytes(serverResponse.ToCharArray());
 					netStream.Write(responseMessage,0,responseMessage.Length);
 					line=reader.ReadLine();
@@ -126,7 +121,6 @@ namespace ElvaNor
 					
 					if(Regex.Match(serverResponse, "^-ERR").Success)
 					{
-						responseMessage = new byte[Encoding.ASCII.GetBytes("-ERR wrong password\r\n".ToCharArray()).Length];
 						responseMessage = Encoding.ASCII.GetBytes("-ERR wrong password\r\n".ToCharArray());
 						netStream.Write(responseMessage,0,responseMessage.Length);
 						netStream.Close();
@@ -136,7 +130,6 @@ namespace ElvaNor
 					}
 					else
 					{
-						responseMessage = new byte[Encoding.ASCII.GetBytes(serverResponse.ToCharArray()).Length];
 						responseMessage = Encoding.ASCII.GetBytes(serverResponse.ToCharArray());
 						netStream.Write(responseMessage,0,responseMessage.Length);
 
@@ -146,29 +139,25 @@ namespace ElvaNor
 							line=reader.ReadLine();
 							if(line==null)
 								line="QUIT"; // the client left without QUIT: the session ends as on QUIT
-							string[] wordToRemember = new string[3];
-							wordToRemember = line.Split(" ".ToCharArray(),3);
+							string[] wordToRemember = line.Split(" ".ToCharArray(),3);
 							switch(wordToRemember[0].ToUpper())
 							{
 								case "TOP":
 									if(wordToRemember.Length<3)
 									{
 										serverResponse = outPOP.GetTop(Convert.ToInt32(wordToRemember[1]));
-										responseMessage = new byte[Encoding.ASCII.GetBytes(serverResponse.ToCharArray()).Length];
 										responseMessage = Encoding.ASCII.GetBytes(serverResponse.ToCharArray());
 										netStream.Write(responseMessage,0,responseMessage.Length);
 									}
 									else
 									{
 										serverResponse = outPOP.GetTop(Convert.ToInt32(wordToRemember[1]),Convert.ToInt32(wordToRemember[2]));
-										responseMessage = new byte[Encoding.ASCII.GetBytes(serverResponse.ToCharArray()).Length];
 										responseMessage = Encoding.ASCII.GetBytes(serverResponse.ToCharArray());
 										netStream.Write(responseMessage,0,responseMessage.Length);
 									}
 								break;
 								case "STAT":
 									serverResponse = outPOP.GetStat();
-									responseMessage = new byte[Encoding.ASCII.GetBytes(serverResponse.ToCharArray()).Length];
 									responseMessage = Encoding.ASCII.GetBytes(serverResponse.ToCharArray());
 									netStream.Write(responseMessage,0,responseMessage.Length);
 								break;
@@ -176,14 +165,12 @@ namespace ElvaNor
 									if(wordToRemember.Length<2)
 									{
 										serverResponse = outPOP.GetList();
-										responseMessage = new byte[Encoding.ASCII.GetBytes(serverResponse.ToCharArray()).Length];
 										responseMessage = Encoding.ASCII.GetBytes(serverResponse.ToCharArray());
 										netStream.Write(responseMessage,0,responseMessage.Length);
 									}
 									else
 									{
 										serverResponse = outPOP.GetList(Convert.ToInt32(wordToRemember[1]));
-										responseMessage = new byte[Encoding.ASCII.GetBytes(serverResponse.ToCharArray()).Length];
 										responseMessage = Encoding.ASCII.GetBytes(serverResponse.ToCharArray());
 										netStream.Write(responseMessage,0,responseMessage.Length);									
 									}
@@ -226,7 +213,6 @@ namespace ElvaNor
 										corpus.writeStat(stat);
 									}
 									
-									responseMessage = new byte[Encoding.ASCII.GetBytes(serverResponse.ToCharArray()).Length];
 									responseMessage = Encoding.ASCII.GetBytes(serverResponse.ToCharArray());
 									netStream.Write(responseMessage,0,responseMessage.Length);
 
@@ -243,19 +229,16 @@ namespace ElvaNor
 								break;
 								case "DELE":
 									serverResponse = outPOP.Dele(Convert.ToInt32(wordToRemember[1]));
-									responseMessage = new byte[Encoding.ASCII.GetBytes(serverResponse.ToCharArray()).Length];
 									responseMessage = Encoding.ASCII.GetBytes(serverResponse.ToCharArray());
 									netStream.Write(responseMessage,0,responseMessage.Length);
 								break;
 								case "RSET":
 									serverResponse = outPOP.Rset();
-									responseMessage = new byte[Encoding.ASCII.GetBytes(serverResponse.ToCharArray()).Length];
 									responseMessage = Encoding.ASCII.GetBytes(serverResponse.ToCharArray());
 									netStream.Write(responseMessage,0,responseMessage.Length);								
 								break;
 								case "QUIT":
 									serverResponse = outPOP.Quit();
-									responseMessage = new byte[Encoding.ASCII.GetBytes(serverResponse.ToCharArray()).Length];
 									responseMessage = Encoding.ASCII.GetBytes(serverResponse.ToCharArray());
 									netStream.Write(responseMessage,0,responseMessage.Length);
 									netStream.Close();
@@ -267,27 +250,23 @@ namespace ElvaNor
 									if(wordToRemember.Length<2)
 									{
 										serverResponse = outPOP.GetUidl();
-										responseMessage = new byte[Encoding.ASCII.GetBytes(serverResponse.ToCharArray()).Length];
 										responseMessage = Encoding.ASCII.GetBytes(serverResponse.ToCharArray());
 										netStream.Write(responseMessage,0,responseMessage.Length);
 									}
 									else
 									{
 										serverResponse = outPOP.GetUidl(Convert.ToInt32(wordToRemember[1]));
-										responseMessage = new byte[Encoding.ASCII.GetBytes(serverResponse.ToCharArray()).Length];
 										responseMessage = Encoding.ASCII.GetBytes(serverResponse.ToCharArray());
 										netStream.Write(responseMessage,0,responseMessage.Length);
 									}
 								break;
 								case "NOOP":
 									serverResponse = outPOP.GetNoop();
-									responseMessage = new byte[Encoding.ASCII.GetBytes(serverResponse.ToCharArray()).Length];
 									responseMessage = Encoding.ASCII.GetBytes(serverResponse.ToCharArray());
 									netStream.Write(responseMessage,0,responseMessage.Length);
 								break;
 								default:
 									serverResponse = outPOP.sendCommand(line + "\r\n");
-									responseMessage = new byte[Encoding.ASCII.GetBytes(serverResponse.ToCharArray()).Length];
 									responseMessage = Encoding.ASCII.GetBytes(serverResponse.ToCharArray());
 									netStream.Write(responseMessage,0,responseMessage.Length);
 								break;
@@ -300,10 +279,6 @@ namespace ElvaNor
 			}
 			catch (Exception e)
 			{
-				if(responseMessage!=null)
-				{
-					responseMessage = new byte[Encoding.ASCII.GetBytes("-ERR\r\n".ToCharArray()).Length];
-				}
 				responseMessage = Encoding.ASCII.GetBytes("-ERR\r\n".ToCharArray());
 				if(netStream!=null)
 				{
